@@ -1,0 +1,10 @@
+namespace RemoteViewingAssistant {
+  /// <summary>
+  /// Sources that images can be taken from.
+  /// </summary>
+  public enum ImageSource {
+    Interfacelift,
+    WallpaperStock,
+    JungleBiscuit,
+  }
+}
