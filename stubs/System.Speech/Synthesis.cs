@@ -10,7 +10,7 @@ namespace System.Speech.Synthesis {
     }
   }
 
-  public class SpeechSynthesizer : IDisposable {
+  public class SpeechSynthesizer {
     private readonly object queueLock = new object();
     private Task queue = Task.CompletedTask;
     private CancellationTokenSource cancel = new CancellationTokenSource();
@@ -43,10 +43,6 @@ namespace System.Speech.Synthesis {
         cancel.Cancel();
         cancel = new CancellationTokenSource();
       }
-    }
-
-    public void Dispose() {
-      SpeakAsyncCancelAll();
     }
   }
 }
