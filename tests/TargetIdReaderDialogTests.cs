@@ -126,6 +126,13 @@ public class TargetIdReaderDialogTests : IDisposable {
     var files = new[] { "A", "7" }.Select(c => Path.Combine(folder, c + ".wav")).ToList();
     Directory.CreateDirectory(folder);
     files.ForEach(f => File.Copy(Path.Combine(AppContext.BaseDirectory, "silence.wav"), f));
+    // A sound card that keeps each sound it plays as a file of its own.
+    var recordings = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+    var soundCard = Environment.GetEnvironmentVariable("ALSA_CONFIG_PATH");
+    Directory.CreateDirectory(recordings);
+    File.WriteAllText(Path.Combine(recordings, "asound.conf"), "pcm.!default { type file "
+      + "slave.pcm { type null } file \"" + Path.Combine(recordings, "played") + "\" truncate false }");
+    Environment.SetEnvironmentVariable("ALSA_CONFIG_PATH", Path.Combine(recordings, "asound.conf"));
     try {
       Open("A7BC", true);
 
@@ -139,7 +146,10 @@ public class TargetIdReaderDialogTests : IDisposable {
       Assert.Null(ErrorMessageOf(Speak.PerformClick));
       Assert.True(Stop.Visible);
       Assert.True(PumpUntil(() => Speak.Visible && Target.Enabled));
+      Assert.Equal(3, Directory.GetFiles(recordings, "played*").Length);
     } finally {
+      Environment.SetEnvironmentVariable("ALSA_CONFIG_PATH", soundCard);
+      Directory.Delete(recordings, true);
       files.ForEach(File.Delete);
       if (madeFolder != null) {
         Directory.Delete(madeFolder, true);

@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using ObriVex;
 using System.Speech.Recognition;
+using System.Speech.Synthesis;
 using System.Media;
 
 namespace RemoteViewingAssistant.Forms {
@@ -33,7 +34,7 @@ namespace RemoteViewingAssistant.Forms {
       UpdateSpeakTargetButtonEnabled();
       // Restores the idle UI when synthesis finishes or is cancelled, so the Stop button does not
       // stay visible.
-      SpeechSynth.Default.SpeakCompleted += (_, __) => SetUiPlaybackState(false);
+      SpeechSynth.Default.SpeakCompleted += SpeechSynth_SpeakCompleted;
       SpeechSynth.Rate = 0;
     }
 
@@ -53,6 +54,7 @@ namespace RemoteViewingAssistant.Forms {
       // Disposed whether or not disposing is true, since the recognizer is created outside the
       // designer container.
       speechRecog?.Dispose();
+      SpeechSynth.Default.SpeakCompleted -= SpeechSynth_SpeakCompleted;
       if (disposing && components != null) {
         components.Dispose();
       }
@@ -141,14 +143,15 @@ namespace RemoteViewingAssistant.Forms {
 
         // Generate the list of files to check and play.
         var sb = new System.Text.StringBuilder();
-        // Distinct keeps only the first occurrence of each character, so "AAB" plays A then B once
-        // each.
-        foreach (var c in textBoxTarget.Text.Distinct().ToArray()) {
+        // Every character is played, repeats included, so "AAB" plays A, A then B; a missing file
+        // is listed once.
+        foreach (var c in textBoxTarget.Text) {
           var path = dir + "\\" + c.ToString() + ".wav";
-          soundFiles.Add(path);
-          if (!File.Exists(path)) {
+          if (!File.Exists(path) && !soundFiles.Contains(path)) {
             sb.AppendLine("    •" + c.ToString() + ".wav");
           }
+
+          soundFiles.Add(path);
         }
 
         // Every missing file is reported in one message, and nothing plays unless all exist.
@@ -186,11 +189,16 @@ namespace RemoteViewingAssistant.Forms {
                 break;
               }
 
-              p.PlaySync();
+              try {
+                p.PlaySync();
+              } catch (Exception ex) {
+                Program.ShowErrorMessage(ex.Message);
+                break;
+              }
             }
           }
 
-          // Players are disposed even after a construction failure.
+          // Players are disposed even after a construction or playback failure.
           foreach (var sp in players) {
             sp.Dispose();
           }
@@ -203,6 +211,10 @@ namespace RemoteViewingAssistant.Forms {
         SetUiPlaybackState(true);
         SpeechSynth.SpeakAsync(SpaceOutCharacters(textBoxTarget.Text), false);
       }
+    }
+
+    private void SpeechSynth_SpeakCompleted(object sender, SpeakCompletedEventArgs e) {
+      SetUiPlaybackState(false);
     }
 
     private void SpeechRecog_SpeechRecognized(
