@@ -128,11 +128,12 @@ public class TargetIdReaderDialogTests : IDisposable {
     files.ForEach(f => File.Copy(Path.Combine(AppContext.BaseDirectory, "silence.wav"), f));
     // A sound card that keeps each sound it plays as a file of its own.
     var recordings = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+    var recordingSoundCard = Path.Combine(recordings, "asound.conf");
     var soundCard = Environment.GetEnvironmentVariable("ALSA_CONFIG_PATH");
     Directory.CreateDirectory(recordings);
-    File.WriteAllText(Path.Combine(recordings, "asound.conf"), "pcm.!default { type file "
-      + "slave.pcm { type null } file \"" + Path.Combine(recordings, "played") + "\" truncate false }");
-    Environment.SetEnvironmentVariable("ALSA_CONFIG_PATH", Path.Combine(recordings, "asound.conf"));
+    File.WriteAllText(recordingSoundCard, "pcm.!default { type file slave.pcm { type null } "
+      + "file \"" + Path.Combine(recordings, "played") + "\" truncate false }");
+    Environment.SetEnvironmentVariable("ALSA_CONFIG_PATH", recordingSoundCard);
     try {
       Open("A7BC", true);
 
