@@ -83,7 +83,7 @@ namespace RemoteViewingAssistant.Forms {
         var n = Path.GetFileNameWithoutExtension(f);
         if (n.Length == 1) {
           result.Add(n);
-        };
+        }
       }
 
       // Returns bare one-character names without directory or extension, sorted ordinally by
